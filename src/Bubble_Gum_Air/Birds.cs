@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using GameStateManagement;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;

@@ -2,16 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
-using Microsoft.Phone.Controls;
-using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input.Touch;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using GameStateManagement;
 using System.Xml.Serialization;
-using Microsoft.Xna.Framework.Storage;
 
 namespace Bubble_Gum_Air
 {

@@ -1,4 +1,3 @@
-using Microsoft.Phone.Shell;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -6,6 +5,7 @@ using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using Scoreloop.CoreSocial.API;
 using Scoreloop.CoreSocial.API.Model;
+using Range = Scoreloop.CoreSocial.API.Model.Range;
 using SoundSwitcherClass;
 using System;
 using System.Collections.Generic;

@@ -140,9 +140,9 @@ namespace RateItClass
                 if (!NeverShow)
                 {
                     showRateIt = true;
-                    // The reset is not written to disk; the file still holds the old count until
-                    // the next Increment rewrites it.
-                    showsCurrent = 1;
+                    // The reset is written to disk at once, so the next launch counts from 1.
+                    showsCurrent = 0;
+                    Increment();
                     return true;
                 }
             }
