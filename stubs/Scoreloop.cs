@@ -65,6 +65,7 @@ namespace Scoreloop.CoreSocial.API
         readonly string path = Environment.GetEnvironmentVariable("SCORELOOP_BOARD") ?? "scoreloop.txt";
         // Requests may be started from another thread (the keyboard input's callback).
         readonly ConcurrentQueue<Action> pending = new ConcurrentQueue<Action>();
+        int ready;
 
         public Session Session { get; } = new Session();
 
@@ -77,12 +78,15 @@ namespace Scoreloop.CoreSocial.API
         public IScoresController CreateScoresController() { return new ScoresController(this); }
         public IUserController CreateUserController() { return new UserController(this); }
 
+        /// <summary>
+        /// Finishes the requests that were pending when the last Update ended, so that a request
+        /// never finishes in the frame that started it.
+        /// </summary>
         public override void Update(GameTime gameTime)
         {
-            // Only what was pending when this Update began: a request that a handler starts
-            // finishes in a later Update.
-            for (int n = pending.Count; n > 0 && pending.TryDequeue(out Action request); n--)
+            for (int n = ready; n > 0 && pending.TryDequeue(out Action request); n--)
                 request();
+            ready = pending.Count;
         }
 
         internal void Enqueue(Action request) { pending.Enqueue(request); }

@@ -35,17 +35,18 @@ namespace Bubble_Gum_Air
         SpriteBatch spriteBatch;
         string resolution = "480x800/";
         ScoreloopClient slClient;
-        Diallogs dialogs;
-        ScorePage scorePage;
-        RateIt rateIt;
+        internal Diallogs dialogs;
+        internal ScorePage scorePage;
+        internal RateIt rateIt;
         Texture2D menu_bg, game_bg;
 
-        Monkey monkey;
-        List<Birds> birds = new List<Birds>();
-        List<SpriteCloud> clouds = new List<SpriteCloud>();
+        internal Monkey monkey;
+        internal List<Birds> birds = new List<Birds>();
+        internal List<SpriteCloud> clouds = new List<SpriteCloud>();
         string[] birdColors = { "blue", "green", "red", "violet" };
         Random rand = new Random();
-        int score, timeElapsedBird, timeForBird = 1500;
+        internal int score;
+        int timeElapsedBird, timeForBird = 1500;
 
         /// <summary>
         /// The score of a level left unfinished when the game closed, kept until it is restored.
