@@ -92,7 +92,7 @@ namespace Bubble_Gum_Air
             ButtonList.Add(Content, resolution + "Menu/play_0", resolution + "Menu/play_1", "Play", new Vector2(310, 170));
             ButtonList.Add(Content, resolution + "Menu/scores_0", resolution + "Menu/scores_1", "Scores", new Vector2(310, 270));
 
-            // Three clouds, each smaller, higher up the list and slower than the one before.
+            // Three clouds, each smaller, lower and slower than the one before.
             for (int i = 0; i < 3; i++)
             {
                 SpriteCloud cloud = new SpriteCloud();
