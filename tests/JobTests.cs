@@ -130,20 +130,14 @@ namespace Bubble_Gum_Air.Tests
         public void ScoreSubmission_FailingAfterPlayLeftTheGame_KeepsTheScoreInScoresTxt()
         {
             game.On(g => { g.score = 31; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
-            Directory.Delete(TheGame.BoardFolder, true);
-            try
+            TheGame.WithoutBoardFolder(() =>
             {
                 game.Tap(400, 380);
                 Assert.True(game.Until(g => TheGame.Store.FileExists("scores.txt")));
-                using (var reader = new StreamReader(TheGame.Store.OpenFile("scores.txt", FileMode.Open)))
-                {
-                    Assert.Equal("31\n0\n", reader.ReadToEnd());
-                }
-            }
-            finally
+            });
+            using (var reader = new StreamReader(TheGame.Store.OpenFile("scores.txt", FileMode.Open)))
             {
-                TheGame.Store.DeleteFile("scores.txt");
-                Directory.CreateDirectory(TheGame.BoardFolder);
+                Assert.Equal("31\n0\n", reader.ReadToEnd());
             }
         }
 

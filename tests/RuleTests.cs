@@ -159,18 +159,13 @@ namespace Bubble_Gum_Air.Tests
         public void Diallogs_AFailedSubmitWhilePlayingKeepsNoFile()
         {
             game.On(g => { g.score = 31; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
-            Directory.Delete(TheGame.BoardFolder, true);
-            try
+            TheGame.WithoutBoardFolder(() =>
             {
                 game.Tap(400, 285);
                 game.Frames(3);
-                Assert.Equal(GameState.Game, game.On(g => g.gameState));
-                Assert.False(TheGame.Store.FileExists("scores.txt"));
-            }
-            finally
-            {
-                Directory.CreateDirectory(TheGame.BoardFolder);
-            }
+            });
+            Assert.Equal(GameState.Game, game.On(g => g.gameState));
+            Assert.False(TheGame.Store.FileExists("scores.txt"));
         }
 
         [Fact]
@@ -190,17 +185,12 @@ namespace Bubble_Gum_Air.Tests
         [Fact]
         public void ScorePage_ABoardThatCantBeReadShowsTheError()
         {
-            Directory.Delete(TheGame.BoardFolder, true);
-            try
+            TheGame.WithoutBoardFolder(() =>
             {
                 game.Tap(400, 300);
                 Assert.True(game.Until(g => g.scorePage.scoreState == ScoreState.Error));
-                Assert.Contains("Error loading scores table", console.ToString());
-            }
-            finally
-            {
-                Directory.CreateDirectory(TheGame.BoardFolder);
-            }
+            });
+            Assert.Contains("Error loading scores table", console.ToString());
         }
 
         [Fact]

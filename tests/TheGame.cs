@@ -77,7 +77,7 @@ namespace Bubble_Gum_Air.Tests
         internal void Reset(params string[] board)
         {
             File.WriteAllLines(Board, board);
-            foreach (string file in new[] { "RateIt\\currentshows.txt", "RateIt\\nevershow_1.0.0.0", "tombstone.txt" })
+            foreach (string file in new[] { "RateIt\\currentshows.txt", "RateIt\\nevershow_1.0.0.0", "tombstone.txt", "scores.txt" })
                 if (Store.FileExists(file))
                     Store.DeleteFile(file);
             On(g => { g.kill_level(null); g.gameState = GameState.Menu; g.rateIt.doCloseRateItScreen(); });
@@ -167,6 +167,16 @@ namespace Bubble_Gum_Air.Tests
         internal static T Get<T>(object part, string field)
         {
             return (T)part.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(part);
+        }
+
+        /// <summary>
+        /// Runs the action with the board's folder missing, so that every request fails.
+        /// </summary>
+        internal static void WithoutBoardFolder(Action action)
+        {
+            Directory.Delete(BoardFolder, true);
+            try { action(); }
+            finally { Directory.CreateDirectory(BoardFolder); }
         }
 
         internal static string[] BoardLines()
