@@ -38,6 +38,11 @@ namespace Bubble_Gum_Air.Tests
             return new TouchCollection(new[] { new TouchLocation(1, state, new Vector2(400, 240)) });
         }
 
+        Monkey NewMonkey()
+        {
+            return game.On(g => { var m = new Monkey(g); m.LoadContent(g.Content, "480x800/"); return m; });
+        }
+
         List<string> Column(string name)
         {
             return TheGame.Get<List<string>>(game.On(g => g.scorePage), name);
@@ -46,7 +51,7 @@ namespace Bubble_Gum_Air.Tests
         [Fact]
         public void Monkey_OnlyThePressFrameLifts_HeldItHoversWhileTheBubbleGrows()
         {
-            Monkey monkey = game.On(g => { var m = new Monkey(g); m.LoadContent(g.Content, "480x800/"); return m; });
+            Monkey monkey = NewMonkey();
             monkey.Update(frame, 3, Finger(TouchLocationState.Pressed), false);
             Assert.Equal(351, monkey.rect_monkey.Y);
             Assert.False(monkey.isDown);
@@ -59,7 +64,7 @@ namespace Bubble_Gum_Air.Tests
         [Fact]
         public void Monkey_DuringAHitAPressDropsIt_TheHitEndsBackOnFrame4()
         {
-            Monkey monkey = game.On(g => { var m = new Monkey(g); m.LoadContent(g.Content, "480x800/"); return m; });
+            Monkey monkey = NewMonkey();
             monkey.Update(frame, 3, Finger(TouchLocationState.Pressed), false);
             monkey.isCollisionWithBird = true;
             monkey.Update(frame, 3, Finger(TouchLocationState.Pressed), monkey.isCollisionWithBird);

@@ -112,15 +112,13 @@ namespace Bubble_Gum_Air.Tests
             return false;
         }
 
-        static MethodInfo addEvent = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic,
-            null, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2) }, null);
-
         /// <summary>
-        /// A finger on the touch panel, seen from the next frame on.
+        /// A finger on the touch panel, seen from the next frame on: handed over the way Start
+        /// hands over the mouse.
         /// </summary>
         internal void Touch(TouchLocationState state, float x, float y)
         {
-            On(g => addEvent.Invoke(null, new object[] { 1, state, new Vector2(x, y) }));
+            On(g => Start.addTouch.Invoke(null, new object[] { 1, state, new Vector2(x, y), true }));
         }
 
         internal void Tap(float x, float y)

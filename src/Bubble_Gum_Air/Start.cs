@@ -60,7 +60,7 @@ namespace Bubble_Gum_Air
         /// MonoGame's desktop build hands the mouse to no touch panel, so Update hands it over as
         /// the mouse touch point, which TouchPanel.EnableMouseTouchPoint lets through.
         /// </summary>
-        static MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic,
+        internal static MethodInfo addTouch = typeof(TouchPanel).GetMethod("AddEvent", BindingFlags.Static | BindingFlags.NonPublic,
             null, new[] { typeof(int), typeof(TouchLocationState), typeof(Vector2), typeof(bool) }, null);
 
         public Start()
