@@ -68,7 +68,7 @@ namespace Bubble_Gum_Air.Tests
             Assert.Equal(GameState.Game, game.On(g => g.gameState));
             game.Touch(TouchLocationState.Pressed, 400, 240);
             game.Frames(15);
-            Assert.True(game.On(g => g.monkey.rect_monkey.Bottom) < 480);
+            Assert.InRange(game.On(g => g.monkey.rect_monkey.Bottom), 0, 480 - 50);
             Assert.Equal(3, game.On(g => g.monkey.frameNumberBubble));
 
             game.Touch(TouchLocationState.Released, 400, 240);

@@ -49,16 +49,25 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void Monkey_OnlyThePressFrameLifts_HeldItHoversWhileTheBubbleGrows()
+        public void Monkey_HeldItRisesEveryFrameWhileTheBubbleGrows_AtTheTopItIsNudgedBackDown()
         {
             Monkey monkey = NewMonkey();
-            monkey.Update(frame, 3, Finger(TouchLocationState.Pressed), false);
-            Assert.Equal(351, monkey.rect_monkey.Y);
-            Assert.False(monkey.isDown);
-            for (int i = 0; i < 6; i++)
-                monkey.Update(frame, 3, Finger(TouchLocationState.Moved), false);
-            Assert.Equal(351, monkey.rect_monkey.Y);
+            var sixtieth = new GameTime(TimeSpan.Zero, TimeSpan.FromMilliseconds(16));
+            monkey.Update(sixtieth, 3, Finger(TouchLocationState.Pressed), false);
+            for (int i = 0; i < 11; i++)
+                monkey.Update(sixtieth, 3, Finger(TouchLocationState.Moved), false);
+            Assert.Equal(360 - 12 * 4, monkey.rect_monkey.Y);
             Assert.Equal(3, monkey.frameNumberBubble);
+            Assert.False(monkey.isDown);
+
+            int highest = monkey.rect_monkey.Top;
+            for (int i = 0; i < 200; i++)
+            {
+                monkey.Update(sixtieth, 3, Finger(TouchLocationState.Moved), false);
+                highest = Math.Min(highest, monkey.rect_monkey.Top);
+                Assert.InRange(monkey.rect_monkey.Top, -15, 480);
+            }
+            Assert.InRange(highest, -15, -10);
         }
 
         [Fact]

@@ -118,9 +118,9 @@ namespace Bubble_Gum_Air
 
             if ( touchLocations.Count > 0)
             {
-                // Only the first touch can lift the monkey. Lifting stops once it has hit the
-                // bubble, or while doTouch is set.
-                if (touchLocations[0].State == TouchLocationState.Pressed && !isCollisionWithBubble && !doTouch)
+                // Only the first touch can lift the monkey, on every frame until it is released.
+                // Lifting stops once it has hit the bubble, or while doTouch is set.
+                if (touchLocations[0].State != TouchLocationState.Released && !isCollisionWithBubble && !doTouch)
                 { 
                     isDown = false;
                     rect_monkey.Offset(0, -Math.Abs((dy * gameTime.ElapsedGameTime.Milliseconds) / 10));
