@@ -129,16 +129,26 @@ namespace Bubble_Gum_Air.Tests
         [Fact]
         public void ScoreSubmission_FailingAfterPlayLeftTheGame_KeepsTheScoreInScoresTxt()
         {
-            game.On(g => { g.score = 31; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
             TheGame.WithoutBoardFolder(() =>
             {
-                game.Tap(400, 380);
-                Assert.True(game.Until(g => TheGame.Store.FileExists("scores.txt")));
+                foreach (int score in new[] { 31, 17 })
+                {
+                    game.On(g => { g.score = score; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
+                    game.Tap(400, 380);
+                    Assert.True(game.Until(g => ScoresTxt() == score + "\n0\n"));
+                }
+                game.Frames(3);
             });
+            Assert.Equal(GameState.Menu, game.On(g => g.gameState));
+            Assert.Equal("17\n0\n", ScoresTxt());
+        }
+
+        static string ScoresTxt()
+        {
+            if (!TheGame.Store.FileExists("scores.txt"))
+                return null;
             using (var reader = new StreamReader(TheGame.Store.OpenFile("scores.txt", FileMode.Open)))
-            {
-                Assert.Equal("31\n0\n", reader.ReadToEnd());
-            }
+                return reader.ReadToEnd();
         }
 
         [Fact]

@@ -78,10 +78,9 @@ namespace Bubble_Gum_Air
                  // by the time the failure arrives.
                  if (st.gameState != GameState.Game)
                  {
-                     // CreateNew only creates the file if it does not exist. While an earlier
-                     // scores.txt is still present, this throws an IOException inside the handler
-                     // instead of overwriting the file.
-                     using (var storeFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("scores.txt", FileMode.CreateNew))
+                     // Create replaces a scores.txt kept from an earlier failure, so the file
+                     // always holds the latest failed score.
+                     using (var storeFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("scores.txt", FileMode.Create))
                      using (var sw = new StreamWriter(storeFile))
                      {
                          // Each value is written on its own line, sc1 first, then sc2. Anything
