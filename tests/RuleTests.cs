@@ -197,6 +197,19 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
+        public void ScorePage_APlayerWhoseLoginIs27CharactersLongIsHighlighted()
+        {
+            game.Reset(new[] { new string('B', 27) + "\t\t50" }.Concat(Enumerable.Range(1, 5).Select(i => "user" + i + "\t\t" + (100 - i))).ToArray());
+            game.Tap(400, 300);
+            Assert.True(game.Until(g => g.scorePage.scoreState == ScoreState.List));
+            Assert.Equal(new string('B', 27), Column("nameList")[5]);
+            Color[] page = game.Render();
+            Color orange = new Color(247, 148, 30);
+            Assert.Contains(orange, page.Skip((127 + 5 * 24) * 800).Take(24 * 800));
+            Assert.DoesNotContain(orange, page.Take((127 + 5 * 24) * 800));
+        }
+
+        [Fact]
         public void ScorePage_ABoardThatCantBeReadShowsTheError()
         {
             TheGame.WithoutBoardFolder(() =>

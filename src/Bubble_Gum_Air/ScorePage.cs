@@ -411,7 +411,7 @@ namespace Bubble_Gum_Air
                     {
                         // Applies the same 27-character cut as ScoresLoaded, so a long login can
                         // still match its stored, shortened name.
-                        if (slClient.Session.User.Login.Length < 27)
+                        if (slClient.Session.User.Login.Length <= 27)
                         {
                             if (slClient.Session.User.Login == nameList[i])
                             {
