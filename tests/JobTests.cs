@@ -268,8 +268,9 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void ButtonList_ShowsThePressedImageUnderTheFinger_ActsOnRelease()
+        public void ButtonList_ShowsThePressedImageUnderTheFinger_ActsOnRelease_WhileAnotherFingerRests()
         {
+            game.Touch(TouchLocationState.Pressed, 100, 100, 2);
             game.Touch(TouchLocationState.Pressed, 400, 200);
             game.Frames();
             Assert.Equal(GameState.Menu, game.On(g => g.gameState));
@@ -277,6 +278,8 @@ namespace Bubble_Gum_Air.Tests
             game.Touch(TouchLocationState.Released, 400, 200);
             game.Frames();
             Assert.Equal(GameState.Game, game.On(g => g.gameState));
+            game.Touch(TouchLocationState.Released, 100, 100, 2);
+            game.Frames();
         }
 
         [Fact]

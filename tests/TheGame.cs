@@ -116,9 +116,9 @@ namespace Bubble_Gum_Air.Tests
         /// A finger on the touch panel, seen from the next frame on: handed over the way Start
         /// hands over the mouse.
         /// </summary>
-        internal void Touch(TouchLocationState state, float x, float y)
+        internal void Touch(TouchLocationState state, float x, float y, int finger = 1)
         {
-            On(g => Start.addTouch.Invoke(null, new object[] { 1, state, new Vector2(x, y), true }));
+            On(g => Start.addTouch.Invoke(null, new object[] { finger, state, new Vector2(x, y), true }));
         }
 
         internal void Tap(float x, float y)

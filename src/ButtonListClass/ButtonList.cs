@@ -68,13 +68,13 @@ namespace ButtonListClass
             {
                 if (buttons[i].buttonName == buttonName)
                 {
-                    if (touchCollection.Count > 0)
+                    foreach (TouchLocation touch in touchCollection)
                     {
                         Vector2 tPos;
-                        tPos = touchCollection[0].Position;
+                        tPos = touch.Position;
 
                         
-                        if (touchCollection[0].State == TouchLocationState.Moved)
+                        if (touch.State == TouchLocationState.Moved)
                         {
                             // Bounds come from the pressed texture, while Draw may show the
                             // unpressed one, so both images should be the same size.
@@ -87,7 +87,7 @@ namespace ButtonListClass
 
                         // Returns true only on the release frame while inside the bounds; dragging
                         // out before lifting the finger cancels the press.
-                        if (touchCollection[0].State == TouchLocationState.Released)
+                        if (touch.State == TouchLocationState.Released)
                         {
                             if (tPos.X > buttons[i].position.X && tPos.X < buttons[i].position.X + buttons[i].pressed.Width &&
                                 tPos.Y > buttons[i].position.Y && tPos.Y < buttons[i].position.Y + buttons[i].pressed.Height)
