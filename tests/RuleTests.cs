@@ -250,6 +250,8 @@ namespace Bubble_Gum_Air.Tests
             Assert.True(game.On(g => g.rateIt.EnabledRateIt() || g.rateIt.EnabledRateIt()));
             game.Tap(400, 350);
             Assert.False(game.On(g => g.rateIt.showRateIt));
+            Assert.False(game.On(g => g.rateIt.Touchs(new TouchCollection()) | g.rateIt.Touchs(new TouchCollection())));
+            Assert.False(game.On(g => g.rateIt.showRateIt));
 
             Assert.True(game.On(g => g.rateIt.EnabledRateIt() || g.rateIt.EnabledRateIt()));
             game.Back();

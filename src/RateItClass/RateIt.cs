@@ -22,6 +22,10 @@ namespace RateItClass
         /// </summary>
         private int showsNeed = 2;
         private int showsCurrent = 1;
+        /// <summary>
+        /// Set once this launch has been counted, by EnabledRateIt or by the first Touchs.
+        /// </summary>
+        private bool launchCounted = false;
         private Texture2D BG;
 
         private Texture2D nevershow_0;
@@ -133,6 +137,7 @@ namespace RateItClass
 
         public bool EnabledRateIt()
         {
+            launchCounted = true;
             // Equality, not >=, is tested: a stored count already past showsNeed keeps growing and
             // never triggers the prompt.
             if (showsCurrent == showsNeed)
@@ -159,17 +164,20 @@ namespace RateItClass
         public bool Touchs(TouchCollection touchCollection)
         {
             #region
-            // While the prompt is hidden, this repeats the EnabledRateIt check on every call, so
-            // calling it each frame advances the counter once per frame rather than once per
-            // launch.
+            // While the prompt is hidden, this makes the EnabledRateIt check once per launch, and
+            // only if EnabledRateIt has not; later calls ignore the touches.
             if (!showRateIt)
             {
+                if (launchCounted)
+                    return false;
+                launchCounted = true;
                 if (showsCurrent == showsNeed)
                 {
                     if (!NeverShow)
                     {
                         showRateIt = true;
-                        showsCurrent = 1;
+                        showsCurrent = 0;
+                        Increment();
                         return true;
                     }
                     else
