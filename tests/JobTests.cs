@@ -39,9 +39,9 @@ namespace Bubble_Gum_Air.Tests
         }
 
         /// <summary>
-        /// A bird just in front of the bubble of a monkey at rest.
+        /// A bird over the upper part of the bubble of a monkey at rest.
         /// </summary>
-        internal static Rectangle OnTheBubble = new Rectangle(176, 333, 60, 45);
+        internal static Rectangle OnTheBubble = new Rectangle(176, 300, 60, 45);
 
         static int SoundsPlaying()
         {
@@ -89,13 +89,17 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void CollisionsAndScore_ADodgedBirdScores_ABubbleHitEndsTheGameWithTheScore()
+        public void CollisionsAndScore_ADodgedBirdScores_AMonkeyHitPlaysTheHit_ABubbleHitEndsTheGameWithTheScore()
         {
             game.Tap(400, 200);
             Birds dodged = AddBird(game, new Rectangle(-70, 100, 60, 45));
             game.Frames();
             Assert.Equal(1, game.On(g => g.score));
             Assert.DoesNotContain(dodged, game.On(g => g.birds.ToList()));
+
+            AddBird(game, new Rectangle(150, 420, 60, 45));
+            game.Frames();
+            Assert.True(game.On(g => g.monkey.isCollisionWithBird && !g.monkey.isCollisionWithBubble));
 
             Birds hit = AddBird(game, OnTheBubble);
             game.Frames();
@@ -127,20 +131,21 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void ScoreSubmission_FailingAfterPlayLeftTheGame_KeepsTheScoreInScoresTxt()
+        public void ScoreSubmission_AFailedRequestKeepsTheScoreInScoresTxt_AfterMenuOrReplay()
         {
             TheGame.WithoutBoardFolder(() =>
             {
-                foreach (int score in new[] { 31, 17 })
+                // Menu twice, then Replay.
+                foreach (var press in new[] { (31, 380), (17, 380), (8, 285) })
                 {
-                    game.On(g => { g.score = score; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
-                    game.Tap(400, 380);
-                    Assert.True(game.Until(g => ScoresTxt() == score + "\n0\n"));
+                    game.On(g => { g.score = press.Item1; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
+                    game.Tap(400, press.Item2);
+                    Assert.True(game.Until(g => ScoresTxt() == press.Item1 + "\n0\n"));
                 }
                 game.Frames(3);
             });
-            Assert.Equal(GameState.Menu, game.On(g => g.gameState));
-            Assert.Equal("17\n0\n", ScoresTxt());
+            Assert.Equal(GameState.Game, game.On(g => g.gameState));
+            Assert.Equal("8\n0\n", ScoresTxt());
         }
 
         static string ScoresTxt()

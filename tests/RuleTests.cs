@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input.Touch;
 using RateItClass;
 using Xunit;
@@ -109,7 +111,7 @@ namespace Bubble_Gum_Air.Tests
         public void Start_ABirdThatHitsTheMonkeyTurnsBackAndLeavesWithoutAPoint()
         {
             game.Tap(400, 200);
-            Birds bird = JobTests.AddBird(game, new Rectangle(60, 360, 60, 45));
+            Birds bird = JobTests.AddBird(game, new Rectangle(150, 420, 60, 45));
             game.Frames();
             Assert.True(game.On(g => g.monkey.isCollisionWithBird));
             Assert.False(game.On(g => g.monkey.isCollisionWithBubble));
@@ -170,19 +172,6 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void Diallogs_AFailedSubmitWhilePlayingKeepsNoFile()
-        {
-            game.On(g => { g.score = 31; g.dialogs.dialog = Dialog.End; g.gameState = GameState.Dialog; });
-            TheGame.WithoutBoardFolder(() =>
-            {
-                game.Tap(400, 285);
-                game.Frames(3);
-            });
-            Assert.Equal(GameState.Game, game.On(g => g.gameState));
-            Assert.False(TheGame.Store.FileExists("scores.txt"));
-        }
-
-        [Fact]
         public void ScorePage_DownUpAndTopPageThroughTheBoard()
         {
             game.Reset(Enumerable.Range(1, 30).Select(i => "user" + i + "\t\t" + (100 - i)).ToArray());
@@ -221,20 +210,30 @@ namespace Bubble_Gum_Air.Tests
         }
 
         [Fact]
-        public void ScorePage_AnEmptyNameIsRefused_AnEmailIsSent()
+        public void ScorePage_AnEmptyCancelledOrUnchangedNameIsRefused_ACancelledEmailSendsNothing_AnEmailIsSent()
         {
             game.Tap(400, 300);
             Assert.True(game.Until(g => g.scorePage.scoreState == ScoreState.List));
             game.Tap(400, 455);
-            Console.SetIn(new StringReader("\n"));
-            game.Tap(695, 170);
-            Assert.True(game.Until(g => console.ToString().Contains("First your must enter your e-mail")));
+            // An empty line, the end of the input (a cancelled keyboard), the current login.
+            foreach (string name in new[] { "\n", "", "player\n" })
+            {
+                console.GetStringBuilder().Clear();
+                Console.SetIn(new StringReader(name));
+                game.Tap(695, 170);
+                Assert.True(game.Until(g => console.ToString().Contains("First your must enter your e-mail")));
+            }
             game.Frames(2);
             Assert.Equal("player\t\t5", TheGame.BoardLines()[0]);
 
+            Console.SetIn(new StringReader(""));
+            game.Tap(695, 250);
+            Assert.True(game.Until(g => !Guide.IsVisible));
+            game.Frames(3);
             Console.SetIn(new StringReader("me@example.org\n"));
             game.Tap(695, 250);
             Assert.True(game.Until(g => TheGame.BoardLines()[0] == "player\tme@example.org\t5"));
+            Assert.Single(Regex.Matches(console.ToString(), "successfully changed"));
         }
 
         [Fact]

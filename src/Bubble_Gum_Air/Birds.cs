@@ -106,7 +106,7 @@ namespace Bubble_Gum_Air
             int newX = rectangle.Left + (int)(rectangle.Width * 0.05f);
             int newY = rectangle.Top + (int)(rectangle.Height * 0.15f);
             return new Rectangle(newX, newY, 
-                                 rectangle.Right, rectangle.Height - (int)(rectangle.Bottom*0.1f));
+                                 rectangle.Width - (int)(rectangle.Width*0.1f), rectangle.Height - (int)(rectangle.Height*0.1f));
         }
 
         /// <summary>

@@ -87,7 +87,7 @@ namespace Bubble_Gum_Air
 
         private Rectangle GetBoundingRect(Rectangle rectangle)
         {
-            int newWidth = rectangle.Width-(int)(rectangle.Width*1.2f);
+            int newWidth = rectangle.Width-(int)(rectangle.Width*0.6f);
             int newX = rectangle.Left + (int)(rectangle.Width * 0.6f);
             int newheight=rectangle.Height-(int)(rectangle.Height*0.1);
 
@@ -289,6 +289,7 @@ namespace Bubble_Gum_Air
                     if (frameBubble < 13)
                     {
                         frameBubble++;
+                        timeElapsedCollisionWithBubble = 0;
                     }
                     else
                     {
@@ -307,6 +308,7 @@ namespace Bubble_Gum_Air
                     if (frameCollision < 9)
                     {
                         frameCollision++;
+                        timeElapsedCollisionWithBird = 0;
                     }
                     else
                     {

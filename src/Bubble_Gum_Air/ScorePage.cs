@@ -438,7 +438,7 @@ namespace Bubble_Gum_Air
                         }
                         catch (Exception e)
                         {
-                            spriteBatch.DrawString(Font, "<<Unacceptable rank>>", vect_name, color);
+                            spriteBatch.DrawString(Font, "<<Unacceptable rank>>", vect_rank, color);
                         }
                         try
                         {
@@ -550,9 +550,8 @@ namespace Bubble_Gum_Air
             timeElapsed += gameTime.ElapsedGameTime.Milliseconds;
             if (timeElapsed > timeForFrame)
             {
-                // With Count - 2 as the limit, frameNumber cycles through 0 to 3, so the fifth
-                // loaded frame is never shown.
-                if (frameNumber < LoadingList.Count - 2)
+                // frameNumber cycles through 0 to Count - 1, so every loaded frame is shown.
+                if (frameNumber < LoadingList.Count - 1)
                     frameNumber++;
                 else
                     frameNumber = 0;
@@ -819,10 +818,10 @@ namespace Bubble_Gum_Air
                                     {
                                         Guide.EndShowKeyboardInput(async);
                                         // EndShowKeyboardInput is called again here after the call
-                                        // above, and the comparison is made against the e-mail,
-                                        // not the current login.
-                                        if (Guide.EndShowKeyboardInput(async) != "" &&
-                                            Guide.EndShowKeyboardInput(async) != slClient.Session.User.Email)
+                                        // above. A cancelled keyboard (null), an empty name or the
+                                        // current login sends no request and gets the message below.
+                                        if (!string.IsNullOrEmpty(Guide.EndShowKeyboardInput(async)) &&
+                                            Guide.EndShowKeyboardInput(async) != slClient.Session.User.Login)
                                         {
                                             UpdateLoginAndEmail(Guide.EndShowKeyboardInput(async), slClient.Session.User.Email);
                                             scoreState = ScoreState.Loading;
@@ -848,9 +847,9 @@ namespace Bubble_Gum_Air
                                     "Insert your e-mail", slClient.Session.User.Email,
                                     async =>
                                     {
-                                        // An empty entry leaves the e-mail unchanged and sends no
-                                        // request. A cancelled keyboard shows no message.
-                                        if (Guide.EndShowKeyboardInput(async) != "")
+                                        // An empty entry or a cancelled keyboard (null) leaves the
+                                        // e-mail unchanged, sends no request and shows no message.
+                                        if (!string.IsNullOrEmpty(Guide.EndShowKeyboardInput(async)))
                                         {
                                             UpdateLoginAndEmail(slClient.Session.User.Login, Guide.EndShowKeyboardInput(async));
                                         }

@@ -63,8 +63,8 @@ namespace Bubble_Gum_Air
         Scoreloop.CoreSocial.API.ScoreloopClient slClient;
 
         /// <summary>
-        /// Both handlers run when the request completes, so they read st.gameState at that later
-        /// time, not at the time of the call.
+        /// Both handlers run when the request completes, so ScoreSubmitted reads st.gameState at
+        /// that later time, not at the time of the call.
         /// </summary>
         public void SubmitScore(double sc1, double sc2)
         {
@@ -74,20 +74,15 @@ namespace Bubble_Gum_Air
             controller.RequestFailed +=
              (sender, e) =>
              {
-                 // The failed score is written to the device only if play has left the Game state
-                 // by the time the failure arrives.
-                 if (st.gameState != GameState.Game)
+                 // A failed score is always kept on the device. Create replaces a scores.txt kept
+                 // from an earlier failure, so the file always holds the latest failed score.
+                 using (var storeFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("scores.txt", FileMode.Create))
+                 using (var sw = new StreamWriter(storeFile))
                  {
-                     // Create replaces a scores.txt kept from an earlier failure, so the file
-                     // always holds the latest failed score.
-                     using (var storeFile = IsolatedStorageFile.GetUserStoreForApplication().OpenFile("scores.txt", FileMode.Create))
-                     using (var sw = new StreamWriter(storeFile))
-                     {
-                         // Each value is written on its own line, sc1 first, then sc2. Anything
-                         // reading the file must follow the same order.
-                         sw.WriteLine(sc1);
-                         sw.WriteLine(sc2);
-                     }
+                     // Each value is written on its own line, sc1 first, then sc2. Anything
+                     // reading the file must follow the same order.
+                     sw.WriteLine(sc1);
+                     sw.WriteLine(sc2);
                  }
              };
 
@@ -231,8 +226,8 @@ namespace Bubble_Gum_Air
                     {
                         SoundSwitcherClass.SoundSwitcher.playSound("Click");
                         this.pressMenu = true;
-                        // The score is submitted before the state change. Any failure handler then
-                        // sees Menu rather than Game and keeps the score on the device.
+                        // The score is submitted before the state change. A failure keeps it on
+                        // the device.
                         SubmitScore((double)score, 0);
                         st.gameState = GameState.Menu;
                     }
